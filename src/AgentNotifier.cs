@@ -10,6 +10,7 @@ namespace Brimeto.Empower.Notifier
     {
         public bool IsConnected;
         private IEmpowerAgentNotifierContract AgentNotifierContract;
+        private ChannelFactory<IEmpowerAgentNotifierContract> ChannelFactory;
         private string AgentName;
         private int EventId;
 
@@ -109,8 +110,8 @@ namespace Brimeto.Empower.Notifier
                 // prove it is reachable.
                 NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
                 var address = new EndpointAddress(EmpowerAgentNotifierAuxiliary.ServerAddress);
-                var channelFactory = new ChannelFactory<IEmpowerAgentNotifierContract>(binding, address);
-                AgentNotifierContract = channelFactory.CreateChannel();
+                ChannelFactory = new ChannelFactory<IEmpowerAgentNotifierContract>(binding, address);
+                AgentNotifierContract = ChannelFactory.CreateChannel();
                 ret = true;
             }
             catch (Exception e)
@@ -140,10 +141,12 @@ namespace Brimeto.Empower.Notifier
                 try
                 {
                     ((IClientChannel)this.AgentNotifierContract).Close();
+                    this.ChannelFactory.Close();
                 }
                 catch (Exception e)
                 {
                     ((IClientChannel)this.AgentNotifierContract).Abort();
+                    this.ChannelFactory.Abort();
                 }
                 ((IDisposable)this.AgentNotifierContract).Dispose();
                 this.AgentNotifierContract = null;

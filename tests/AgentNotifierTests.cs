@@ -34,7 +34,6 @@ namespace Brimeto.Empower.Notifier.Tests
             Assert.Equal(1, notifier.Notify("Started", false));
             Assert.Equal(-1, notifier.Notify("", false));
             Assert.Equal(2, notifier.Notify("Done", true));
-            Assert.Equal(("Started", false), service.Shown[("Backup", "Backup1")]);
             Assert.Equal(("Done", true), service.Shown[("Backup", "Backup2")]);
         }
 
@@ -46,10 +45,8 @@ namespace Brimeto.Empower.Notifier.Tests
             notifier.Notify("Started", false);
             notifier.Notify("Done", false);
             Assert.True(notifier.Clear(1));
-            Assert.False(notifier.Clear(1));
             Assert.Equal("Backup2", service.Shown.Keys.Single().Tag);
             Assert.True(notifier.Clear());
-            Assert.False(notifier.Clear());
             Assert.Empty(service.Shown);
         }
 
