@@ -63,7 +63,7 @@ namespace Brimeto.Empower.Notifier
                     if (AgentNotifierContract.Notify($"{AgentName}{eid}", AgentName, Message, GotoHub))
                         retEid = EventId = eid;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // After a failure the channel is dropped and IsConnected becomes false, so
                     // later calls return -1 or false without throwing.
@@ -93,7 +93,7 @@ namespace Brimeto.Empower.Notifier
                     else
                         ret = AgentNotifierContract.Clear($"{AgentName}{EventID}", AgentName);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     CleanupChannels();
                     throw new AgentNotifierException("Agent Notifier Service is unavailable");
@@ -114,7 +114,7 @@ namespace Brimeto.Empower.Notifier
                 AgentNotifierContract = ChannelFactory.CreateChannel();
                 ret = true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             IsConnected = ret;
@@ -143,7 +143,7 @@ namespace Brimeto.Empower.Notifier
                     ((IClientChannel)this.AgentNotifierContract).Close();
                     this.ChannelFactory.Close();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     ((IClientChannel)this.AgentNotifierContract).Abort();
                     this.ChannelFactory.Abort();
