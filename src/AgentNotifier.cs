@@ -129,9 +129,8 @@ namespace Brimeto.Empower.Notifier
 
         private bool Disconnect()
         {
-            bool ret = true;
             CleanupChannels();
-            return ret;
+            return true;
         }
 
         private void CleanupChannels()
